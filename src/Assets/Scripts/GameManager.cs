@@ -320,6 +320,11 @@ public class GameManager : MonoBehaviour
 
     public void Explosion(Collider col, string[] tags, float power, float radius, Vector3 position, int damage)
     {
+        var rb = col.GetComponent<Rigidbody>();
+        if (rb && TagCheck(tags, col.gameObject))
+        {
+            HitImpactObject(rb, power, radius, position, damage);
+        }
     }
 
     public void HitImpactObject(Rigidbody rb, float power, float radius, Vector3 position, int damage)
