@@ -77,12 +77,12 @@ public static class Level
     public static void Run(string line)
     {
         var a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        var method = a.Length > 0 ? typeof(GameManager).GetMethod(a[0], Type.EmptyTypes) : null;
         if (a.Length == 0)
         {
             return;
         }
-        else if (a[0] == "click")
+        var method = typeof(GameManager).GetMethod(a[0], Type.EmptyTypes);
+        if (a[0] == "click")
         {
             Mouse(0, Number(a[1]), Number(a[2]), Number(a[1]), Number(a[2]));
         }
