@@ -19,14 +19,7 @@ public static class Level
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            try
-            {
-                Run(line);
-            }
-            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
-            {
-                Console.WriteLine("commands: click X Y, drag X1 Y1 X2 Y2, rclick, press NAME, wait S, or a GameManager method");
-            }
+            Run(line);
             if (GameManager.instance == null)
             {
                 Console.WriteLine("scene: " + Application.loadedLevelName);

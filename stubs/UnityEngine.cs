@@ -54,10 +54,6 @@ namespace UnityEngine
             if (o is GameObject g)
             {
                 GameObject.all.Remove(g);
-                foreach (var child in GameObject.all.Where(c => c.transform.parent == g.transform).ToArray())
-                {
-                    Destroy(child);
-                }
                 foreach (var c in g.components.ToArray())
                 {
                     Destroy(c);
@@ -92,16 +88,16 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        public bool activeSelf { get; private set; } = true;
+        private bool active = true;
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
-            get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+            get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
 
         public void SetActive(bool value)
         {
-            activeSelf = value;
+            active = value;
         }
 
         public bool CompareTag(string tag)
@@ -221,7 +217,7 @@ namespace UnityEngine
             }
         }
 
-        public bool IsChildOf(Transform root)
+        internal bool IsChildOf(Transform root)
         {
             for (var t = this; t != null; t = t.parent)
             {
@@ -255,7 +251,7 @@ namespace UnityEngine
             get { return new Vector3(1, 1, 1); }
         }
 
-        public float this[int i]
+        internal float this[int i]
         {
             get { return i == 0 ? x : i == 1 ? y : z; }
         }
@@ -410,9 +406,8 @@ namespace UnityEngine
     // A top-down view: the screen's centre lies under the camera, its x along the world's x, its y along z.
     public class Camera : Behaviour
     {
-        public float orthographicSize = 10;
-        public int pixelWidth = 1000;
-        public int pixelHeight = 1000;
+        private const float orthographicSize = 10;
+        private const int pixelWidth = 1000, pixelHeight = 1000;
 
         public static Camera main
         {
@@ -630,7 +625,7 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public Vector3 destination;
+        private Vector3 destination;
 
         public bool hasPath { get; private set; }
 

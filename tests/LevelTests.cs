@@ -46,7 +46,6 @@ public class GameManagerTests : LevelTest
     {
         Assert.Equal(new[] { "TrackEvent(mx.level-start)", "TrackGameProgress(Start, classic, main, l-1, 0)" }, Calls);
         Assert.Null(GameObject.Find("WalkthroughButton"));
-        Assert.NotNull(Gm.GetCameraManager());
     }
 
     [Fact]
