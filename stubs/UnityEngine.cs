@@ -629,6 +629,9 @@ namespace UnityEngine.AI
 
         public bool hasPath { get; private set; }
 
+        // A new destination's path is ready on the following frame.
+        public bool pathPending { get; private set; }
+
         public bool CalculatePath(Vector3 targetPosition, NavMeshPath path)
         {
             path.corners = new[] { transform.position, targetPosition };
@@ -638,17 +641,24 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 target)
         {
             destination = target;
-            hasPath = true;
+            pathPending = true;
             return true;
         }
 
         public void ResetPath()
         {
+            pathPending = false;
             hasPath = false;
         }
 
         internal void Walk()
         {
+            if (pathPending)
+            {
+                pathPending = false;
+                hasPath = true;
+                return;
+            }
             if (!hasPath)
             {
                 return;

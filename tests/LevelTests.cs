@@ -200,11 +200,15 @@ public class InputManagerTests : LevelTest
     [Fact]
     public void TapOpensTheMenuOfWhatWasTappedAndCancelClosesIt()
     {
+        var guard = GameObject.Find("Guard").AddComponent<Selection>();
+        var floor = GameObject.Find("Floor").AddComponent<Selection>();
         Level.Run("click 700 500");
         Assert.Equal(new[] { "TakeDownInteraction", "Cancel" }, Menu());
-        Level.Run("wait 1");
+        Assert.True(guard.selected);
+        // another object within the double tap time is a tap of its own
         Level.Run("click 500 200");
         Assert.Equal(new[] { "MoveToInteraction", "Cancel" }, Menu());
+        Assert.True(floor.selected && !guard.selected);
         var line = GameObject.Find("InputManager").GetComponent<LineRenderer>();
         Assert.True(line.enabled);
         Assert.Equal("(0.00, 0.00, -6.00)", line.GetPosition(1).ToString());
@@ -217,6 +221,7 @@ public class InputManagerTests : LevelTest
     {
         Level.Run("click 700 500");
         Level.Run("press TakeDownInteraction");
+        Assert.True(Character("Guard").IsAlive());
         Level.Run("wait 3");
         Assert.False(Character("Guard").IsAlive());
         Level.Run("click 700 500");
@@ -265,5 +270,21 @@ public class InputManagerTests : LevelTest
         EventSystem.current.pointerOverUI = false;
         Level.Run("drag 700 500 760 500");
         Assert.Empty(Menu());
+    }
+}
+
+// Records the selection messages that the input manager sends.
+public class Selection : MonoBehaviour
+{
+    public bool selected;
+
+    void OnSelectUI()
+    {
+        selected = true;
+    }
+
+    void OnDeselectUI()
+    {
+        selected = false;
     }
 }

@@ -20,7 +20,7 @@ public class CharacterControl : MonoBehaviour
     void Update()
     {
         //carry out the order once arrived
-        if (_order != null && !_agent.hasPath)
+        if (_order != null && !_agent.pathPending && !_agent.hasPath)
         {
             var order = _order;
             _order = null;

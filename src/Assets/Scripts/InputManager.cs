@@ -188,7 +188,7 @@ public class InputManager : MonoBehaviour
                     }
                     else
                     {
-                        lastTap = null;
+                        OnTap();
                     }
                 }
             }
@@ -218,6 +218,7 @@ public class InputManager : MonoBehaviour
     {
 
         iui.ClearUI();
+        _ClearSelection();
 
         CharacterControl currentPlayer = GameManager.instance.GetCurrentPlayer();
         currentPlayer.OrderCancel(false);

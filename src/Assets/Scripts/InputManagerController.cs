@@ -187,7 +187,7 @@ public class InputManagerController : MonoBehaviour
                     }
                     else
                     {
-                        lastTap = null;
+                        OnTap();
                     }
                 }
             }
@@ -217,6 +217,7 @@ public class InputManagerController : MonoBehaviour
     {
 
         iui.ClearUI();
+        _ClearSelection();
 
         CharacterControl currentPlayer = GameManager.instance.GetCurrentPlayer();
         currentPlayer.OrderCancel(false);
