@@ -305,7 +305,7 @@ public class GameManager : MonoBehaviour
         deadPlayers.Remove(cc);
     }
 
-    void DebuStatus()
+    void DebugStatus()
     {
         Debug.Log("~~~~~~~Character Indexing Server~~~~~~~~");
 
