@@ -28,7 +28,7 @@ public class InputManager : MonoBehaviour
     private bool pressed;
     private bool dragging;
     private bool skipTakedownselect;
-    private float draggingMarging = 12.0f; //pixels
+    private float draggingMargin = 12.0f; //pixels
     private Vector3 pressPos = Vector3.zero;
 
     public bool displayPlayerPath = true;
@@ -97,7 +97,7 @@ public class InputManager : MonoBehaviour
             downOverUI = false;
         }
 
-        if (pressed && !dragging && Vector3.Distance(Input.mousePosition, pressPos) > draggingMarging)
+        if (pressed && !dragging && Vector3.Distance(Input.mousePosition, pressPos) > draggingMargin)
         {
             dragging = true;
         }
