@@ -102,7 +102,7 @@ public class InputManager : MonoBehaviour
             dragging = true;
         }
 
-        //clear last tab by pressing right button
+        //clear last tap by pressing right button
         if (Input.GetMouseButtonDown(1)){
             lastTap = null;
             lastClickTime = Time.time;
@@ -237,7 +237,6 @@ public class InputManager : MonoBehaviour
             {
                 if (displayPlayerPath && oi is MoveToInteraction)
                 {
-                    MoveToInteraction mti = (MoveToInteraction)oi;
                     NavMeshAgent playerAgent = currentPlayer.GetComponent<NavMeshAgent>();
                     if (playerAgent != null)
                     {

@@ -101,7 +101,7 @@ public class InputManagerController : MonoBehaviour
             dragging = true;
         }
 
-        //clear last tab by pressing right button
+        //clear last tap by pressing right button
         if (Input.GetMouseButtonDown(1)){
             lastTap = null;
             lastClickTime = Time.time;
@@ -236,7 +236,6 @@ public class InputManagerController : MonoBehaviour
             {
                 if (displayPlayerPath && oi is MoveToInteraction)
                 {
-                    MoveToInteraction mti = (MoveToInteraction)oi;
                     NavMeshAgent playerAgent = currentPlayer.GetComponent<NavMeshAgent>();
                     if (playerAgent != null)
                     {
